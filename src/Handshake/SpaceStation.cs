@@ -124,7 +124,7 @@ namespace GarmeBex.Handshake
         {
             try
             {
-                string baseUrl = "https://core-api.example/api/";
+                string baseUrl = System.Configuration.ConfigurationManager.AppSettings["CoreApiURL"] ?? "https://core-api.example/api/";
                 if (string.IsNullOrWhiteSpace(baseUrl))
                     return null;
                 string url = $"{baseUrl}Public/validate-token-compliance";
