@@ -69,7 +69,7 @@ namespace GarmeBex.Tests
         [Fact]
         public void SystemCopyIsChosenOverTheLocalCopy()
         {
-            string dir = WorkIn("copies");
+            WorkIn("copies");
             File.WriteAllText("system.dll", "");
             File.WriteAllText("local.dll", "");
             var best = typeof(LoadLibrary).GetMethod("GetBestDllPath", BindingFlags.NonPublic | BindingFlags.Instance);
