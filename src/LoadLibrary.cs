@@ -162,17 +162,16 @@ namespace GarmeBex
                     if (!File.Exists(path))
                         continue;
                     var factories = new Pkcs11InteropFactories();
-                    // Each driver gets a fresh factory and library instance. The library is left
-                    // loaded when a token is found on the early return path.
-                    var pkcs11Lib = factories.Pkcs11LibraryFactory.LoadPkcs11Library(factories, path, AppType.MultiThreaded);
-
-                    List<ISlot> slots = pkcs11Lib.GetSlotList(SlotsType.WithTokenPresent);
-
-                    if (slots != null && slots.Count > 0)
+                    // Each driver gets a fresh factory and library instance, disposed on every path.
+                    using (var pkcs11Lib = factories.Pkcs11LibraryFactory.LoadPkcs11Library(factories, path, AppType.MultiThreaded))
                     {
-                        return pair.Key;// it is connected
+                        List<ISlot> slots = pkcs11Lib.GetSlotList(SlotsType.WithTokenPresent);
+
+                        if (slots != null && slots.Count > 0)
+                        {
+                            return pair.Key;// it is connected
+                        }
                     }
-                    pkcs11Lib.Dispose();
                 }
                 catch { }
 

@@ -12,6 +12,7 @@ namespace GarmeBex
     {
         private PreLoader wait;
         private Thread loadthread;
+        private readonly ManualResetEvent loaded = new ManualResetEvent(false);
 
         public void Show()
         {
@@ -27,11 +28,12 @@ namespace GarmeBex
 
         public void Close()
         {
-            if (wait != null)
+            if (loadthread != null)
             {
-                // The form belongs to the loader thread, so closing must be marshalled with
-                // BeginInvoke. If Close runs before that thread has assigned wait, nothing is
-                // closed.
+                // The form belongs to the loader thread, so closing waits until that thread has
+                // loaded it, with its window handle, and is then marshalled with BeginInvoke.
+                loaded.WaitOne();
+                loaded.Reset();
                 wait.BeginInvoke(new ThreadStart(wait.CloseWaitForm));
                 wait = null;
                 loadthread = null;
@@ -41,6 +43,7 @@ namespace GarmeBex
         private void LoadingProcess()
         {
             wait = new PreLoader();
+            wait.Load += (sender, e) => loaded.Set();
             // ShowDialog runs this thread's message loop and blocks until the form closes, which
             // then ends the thread.
             wait.ShowDialog();
@@ -49,6 +52,7 @@ namespace GarmeBex
         {
             Form p = parent as Form;
             wait = new PreLoader(p);
+            wait.Load += (sender, e) => loaded.Set();
             wait.ShowDialog();
         }
     }

@@ -37,6 +37,9 @@ namespace GarmeBex.Tests
             Assert.NotNull(wait);
             CloseAndWaitForThread(loader);
             Assert.True(wait.IsDisposed || !wait.Visible);
+            // Closed right after Show, before the loader thread has made the dialog.
+            loader.Show();
+            CloseAndWaitForThread(loader);
         }
 
         [Fact]
