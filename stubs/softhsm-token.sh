@@ -10,8 +10,9 @@ dir=$(cd "$1" && pwd)
 shift
 export SOFTHSM2_CONF=${SOFTHSM2_CONF:-$dir/softhsm2.conf}
 if [ ! -f "$SOFTHSM2_CONF" ]; then
-    mkdir -p "$(dirname "$SOFTHSM2_CONF")/tokens"
-    echo "directories.tokendir = $(dirname "$SOFTHSM2_CONF")/tokens" > "$SOFTHSM2_CONF"
+    tokens=$(dirname "$SOFTHSM2_CONF")/tokens
+    mkdir -p "$tokens"
+    echo "directories.tokendir = $tokens" > "$SOFTHSM2_CONF"
     softhsm2-util --init-token --free --label GarmeBex --pin 1234 --so-pin 5678 > /dev/null || { rm "$SOFTHSM2_CONF"; exit 1; }
 fi
 for name in "$@"; do

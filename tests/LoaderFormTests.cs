@@ -1,5 +1,4 @@
 using GarmeBex.Dialogs;
-using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
