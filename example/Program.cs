@@ -38,14 +38,14 @@ namespace GarmeBex.Example
                     Console.WriteLine("  token: " + slot.GetTokenInfo().Label);
             }
 
-            Console.WriteLine("CheckVersion: " + SpaceStation.PosttoSpaceStation("", ApiNames.checkUtilityversion, null, MethodType.GET, "?version=" + Setting("Version")).Result);
+            Console.WriteLine("CheckVersion: " + ApiClient.PostToApi("", ApiNames.checkUtilityversion, null, MethodType.GET, "?version=" + Setting("Version")).Result);
             var pid = new GetPIDData { applicationNo = Setting("ApplicationNo"), downloadKey = Setting("DownloadKey") };
-            Console.WriteLine("GetSignedData: " + SpaceStation.PosttoSpaceStation("", ApiNames.getDscDatabyPID, pid, MethodType.POST).Result);
+            Console.WriteLine("GetSignedData: " + ApiClient.PostToApi("", ApiNames.getDscDatabyPID, pid, MethodType.POST).Result);
             var csr = new SaveCSRDetails { ApplicationNumber = long.Parse(Setting("ApplicationNo")), CSR = Setting("CSR") };
-            Console.WriteLine("SaveCsrRequest: " + SpaceStation.PosttoSpaceStation("", ApiNames.saveCSRRequest, csr, MethodType.POST).Result);
+            Console.WriteLine("SaveCsrRequest: " + ApiClient.PostToApi("", ApiNames.saveCSRRequest, csr, MethodType.POST).Result);
 
             var token = new TokenVerifyRequestModel { tokenModel = Setting("TokenModel"), tokenManufacturer = Setting("TokenManufacturer"), tokenSerialNo = Setting("TokenSerialNo") };
-            Console.WriteLine("Token compliance: " + JsonConvert.SerializeObject(SpaceStation.TokenValidationAsync(token).Result));
+            Console.WriteLine("Token compliance: " + JsonConvert.SerializeObject(ApiClient.TokenValidationAsync(token).Result));
 
             loader.Close();
         }

@@ -200,7 +200,7 @@ namespace GarmeBex.Handshake {
         }
 
         /// <summary>
-        /// Media types passed as responseType. PosttoSpaceStation uses the value both as the Accept
+        /// Media types passed as responseType. PostToApi uses the value both as the Accept
         /// header and as the content type of the request body.
         /// </summary>
         public static class ResponseType {
@@ -221,7 +221,7 @@ namespace GarmeBex.Handshake {
             public const string saveCSRRequest = "Application/SaveCsrRequest";
         }
         /// <summary>
-        /// PosttoSpaceStation sends any value other than GET, POST or DELETE as PUT.
+        /// PostToApi sends any value other than GET, POST or DELETE as PUT.
         /// </summary>
         public enum MethodType
         {

@@ -11,18 +11,18 @@ using Newtonsoft.Json; // For JSON serialization/deserialization
 namespace GarmeBex.Handshake
 {
 
-    public class SpaceStation
+    public class ApiClient
     {
         /// <summary>
         /// Returns the raw response body whatever the status code. Any exception, including a
         /// missing base URL or a timeout, yields an empty string, so a failure looks the same as an
         /// empty body.
         /// </summary>
-        public static async Task<string> PosttoSpaceStation(string responseType, string serviceName, Object jsonData, MethodType methodType, string queryString = "", string token = "", KeyValuePair<string, string>[] keyValuePair = null)
+        public static async Task<string> PostToApi(string responseType, string serviceName, Object jsonData, MethodType methodType, string queryString = "", string token = "", KeyValuePair<string, string>[] keyValuePair = null)
         {
 
 
-            string marsMessage = string.Empty;
+            string responseBody = string.Empty;
 
             try
             {
@@ -58,7 +58,7 @@ namespace GarmeBex.Handshake
 
 
                     // A null jsonData sends an empty body.
-                    var tenantJsonData = jsonData != null ? Newtonsoft.Json.JsonConvert.SerializeObject(jsonData) : "";
+                    var requestJson = jsonData != null ? Newtonsoft.Json.JsonConvert.SerializeObject(jsonData) : "";
 
                     if (methodType == MethodType.GET)
                     {
@@ -77,7 +77,7 @@ namespace GarmeBex.Handshake
                         }
                         else
                         {
-                            var content = new StringContent(tenantJsonData, Encoding.UTF8, responseType);
+                            var content = new StringContent(requestJson, Encoding.UTF8, responseType);
                             response = client.PostAsync(serviceName, content).Result;
                         }
                     }
@@ -85,7 +85,7 @@ namespace GarmeBex.Handshake
                     {
                         var request = new HttpRequestMessage();
                         request.Method = HttpMethod.Delete;
-                        request.Content = new StringContent(tenantJsonData, Encoding.UTF8, responseType);
+                        request.Content = new StringContent(requestJson, Encoding.UTF8, responseType);
                         // The URI is joined by plain concatenation, so _baseUrl must end with "/"
                         // and serviceName must not start with one.
                         request.RequestUri = new Uri(_baseUrl + serviceName);
@@ -93,10 +93,10 @@ namespace GarmeBex.Handshake
                     }
                     else
                     {
-                        var content = new StringContent(tenantJsonData, Encoding.UTF8, responseType);
+                        var content = new StringContent(requestJson, Encoding.UTF8, responseType);
                         response = client.PutAsync(serviceName, content).Result;
                     }
-                    marsMessage = response.Content.ReadAsStringAsync().Result;
+                    responseBody = response.Content.ReadAsStringAsync().Result;
 
 
 
@@ -104,10 +104,10 @@ namespace GarmeBex.Handshake
             }
             catch (Exception ex)
             {
-                marsMessage = String.Empty;
+                responseBody = String.Empty;
             }
 
-            return marsMessage;
+            return responseBody;
 
         }
 

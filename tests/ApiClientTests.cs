@@ -9,11 +9,11 @@ using static GarmeBex.Handshake.ApiEntity;
 namespace GarmeBex.Tests
 {
     // Against the stand-in server (stubs/server.py), which the README's test command starts.
-    public class SpaceStationTests
+    public class ApiClientTests
     {
         private static JObject Post(string serviceName, object data, MethodType method, string token = "")
         {
-            return JObject.Parse(SpaceStation.PosttoSpaceStation(ResponseType.ApplicationJson, serviceName, data, method, "", token).Result);
+            return JObject.Parse(ApiClient.PostToApi(ResponseType.ApplicationJson, serviceName, data, method, "", token).Result);
         }
 
         [Fact]
@@ -22,7 +22,7 @@ namespace GarmeBex.Tests
             var found = Post(ApiNames.getDscDatabyPID, new GetPIDData { applicationNo = "100201", downloadKey = "K7Q2-19XZ" }, MethodType.POST, "token");
             Assert.Equal(1, (int)found["Status"]);
             Assert.Equal("Asha Verma", found["Data"].ToObject<AppDetailRes>().FullName);
-            string version = SpaceStation.PosttoSpaceStation("", ApiNames.checkUtilityversion, null, MethodType.GET, "?version=1.0").Result;
+            string version = ApiClient.PostToApi("", ApiNames.checkUtilityversion, null, MethodType.GET, "?version=1.0").Result;
             Assert.Equal(0, JObject.Parse(version).ToObject<ResponseEntity>().Status);
             Assert.Contains("PUT", (string)Post(ApiNames.saveCSRRequest, null, MethodType.PUT)["title"]);
             Assert.Contains("DELETE", (string)Post(ApiNames.saveCSRRequest, null, MethodType.DELETE)["title"]);
@@ -32,7 +32,7 @@ namespace GarmeBex.Tests
         public void FormUrlEncodedPostSendsTheKeyValuePairs()
         {
             var csr = new[] { new KeyValuePair<string, string>("ApplicationNumber", "100201"), new KeyValuePair<string, string>("CSR", "MIIBCSR") };
-            string body = SpaceStation.PosttoSpaceStation(ResponseType.ApplicationUrlEncoded, ApiNames.saveCSRRequest, null, MethodType.POST, keyValuePair: csr).Result;
+            string body = ApiClient.PostToApi(ResponseType.ApplicationUrlEncoded, ApiNames.saveCSRRequest, null, MethodType.POST, keyValuePair: csr).Result;
             Assert.Equal(1, (int)JObject.Parse(body)["Status"]);
         }
 
@@ -40,7 +40,7 @@ namespace GarmeBex.Tests
         {
             public string Call()
             {
-                return SpaceStation.PosttoSpaceStation("", ApiNames.checkUtilityversion, null, MethodType.GET).Result;
+                return ApiClient.PostToApi("", ApiNames.checkUtilityversion, null, MethodType.GET).Result;
             }
         }
 
@@ -58,7 +58,7 @@ namespace GarmeBex.Tests
         [Fact]
         public void TokenComplianceReturnsTheServersAnswer()
         {
-            var answer = SpaceStation.TokenValidationAsync(new TokenVerifyRequestModel { tokenModel = "HS2003", tokenManufacturer = "HS", tokenSerialNo = "BLK-0001" }).Result;
+            var answer = ApiClient.TokenValidationAsync(new TokenVerifyRequestModel { tokenModel = "HS2003", tokenManufacturer = "HS", tokenSerialNo = "BLK-0001" }).Result;
             Assert.True(answer.isBlocked);
             Assert.Equal("This token model is no longer allowed", answer.reason);
         }
@@ -66,7 +66,7 @@ namespace GarmeBex.Tests
         [Fact]
         public void FieldErrorsAreJoinedInOrder()
         {
-            var answer = SpaceStation.TokenValidationAsync(new TokenVerifyRequestModel { tokenManufacturer = "HS" }).Result;
+            var answer = ApiClient.TokenValidationAsync(new TokenVerifyRequestModel { tokenManufacturer = "HS" }).Result;
             Assert.True(answer.isBlocked);
             Assert.Equal("The TokenSerialNo field is required. | The TokenModel field is required.", answer.reason);
         }
@@ -74,7 +74,7 @@ namespace GarmeBex.Tests
         [Fact]
         public void BadRequestWithoutFieldErrorsGivesNull()
         {
-            Assert.Null(SpaceStation.TokenValidationAsync(null).Result);
+            Assert.Null(ApiClient.TokenValidationAsync(null).Result);
         }
     }
 }
