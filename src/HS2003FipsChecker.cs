@@ -129,8 +129,7 @@ namespace GarmeBex
                 {
                     if (i > start)
                     {
-                        string s = Encoding.ASCII.GetString(data, start, i - start);
-                        list.Add(s);
+                        list.Add(Encoding.ASCII.GetString(data, start, i - start));
                     }
                     start = i + 1;
                 }

@@ -32,7 +32,7 @@ namespace GarmeBex
                ? Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles)
                : Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
 
-                string loggerDllPath = System.IO.Path.Combine(programFilesX64Path, Environment.Is64BitOperatingSystem
+                string loggerDllPath = Path.Combine(programFilesX64Path, Environment.Is64BitOperatingSystem
               ? @"QuaneRen\PelbetecSignStore\Lib\pkcs11-logger\pkcs11-logger-x64.dll"
               : @"QuaneRen\PelbetecSignStore\Lib\pkcs11-logger\pkcs11-logger-x86.dll");
 
@@ -56,18 +56,18 @@ namespace GarmeBex
                 string tokenfilename = consttoken[conectedtoken];
 
                 // Resolve the system and local DLL paths
-                string systemDllPath = System.IO.Path.Combine(Environment.SystemDirectory, tokenfilename);
-                string localDllPath = System.IO.Path.Combine(programFilesX64Path, @"QuaneRen\PelbetecSignStore\Lib\windows\x64\" + tokenfilename);
+                string systemDllPath = Path.Combine(Environment.SystemDirectory, tokenfilename);
+                string localDllPath = Path.Combine(programFilesX64Path, @"QuaneRen\PelbetecSignStore\Lib\windows\x64\" + tokenfilename);
 
-                //// Get the best DLL path based on file existence
+                // Get the best DLL path based on file existence
                 string bestDllPath = GetBestDllPath(systemDllPath, localDllPath);
 
 
-                if (string.IsNullOrEmpty(bestDllPath)) { return; ; }
+                if (string.IsNullOrEmpty(bestDllPath)) { return; }
                 bool logEnabled = false;
                 // coreDump is passed as true, while logging through the logger DLL stays off.
                 bool coreDump = true;
-                string loginPath = System.IO.Path.Combine(
+                string loginPath = Path.Combine(
                                        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                                        @"QuaneRen\PelbetecSignStore\Log\GarmeBex.log"); 
 

@@ -50,8 +50,7 @@ namespace GarmeBex
         }
         private void LoadingProcess(object parent)
         {
-            Form p = parent as Form;
-            wait = new PreLoader(p);
+            wait = new PreLoader(parent as Form);
             wait.Load += (sender, e) => loaded.Set();
             wait.ShowDialog();
         }

@@ -20,10 +20,10 @@ namespace GarmeBex.Tests
         public void WebApiCallReturnsTheServersBody()
         {
             var found = Post(ApiNames.getDscDatabyPID, new GetPIDData { applicationNo = "100201", downloadKey = "K7Q2-19XZ" }, MethodType.POST, "token");
-            Assert.Equal(1, (int)found["Status"]);
+            Assert.Equal(ResponseStatus.Success, (int)found["Status"]);
             Assert.Equal("Asha Verma", found["Data"].ToObject<AppDetailRes>().FullName);
             string version = ApiClient.PostToApi("", ApiNames.checkUtilityversion, null, MethodType.GET, "?version=1.0").Result;
-            Assert.Equal(0, JObject.Parse(version).ToObject<ResponseEntity>().Status);
+            Assert.Equal(ResponseStatus.Failure, JObject.Parse(version).ToObject<ResponseEntity>().Status);
             Assert.Contains("PUT", (string)Post(ApiNames.saveCSRRequest, null, MethodType.PUT)["title"]);
             Assert.Contains("DELETE", (string)Post(ApiNames.saveCSRRequest, null, MethodType.DELETE)["title"]);
         }
@@ -33,7 +33,7 @@ namespace GarmeBex.Tests
         {
             var csr = new[] { new KeyValuePair<string, string>("ApplicationNumber", "100201"), new KeyValuePair<string, string>("CSR", "MIIBCSR") };
             string body = ApiClient.PostToApi(ResponseType.ApplicationUrlEncoded, ApiNames.saveCSRRequest, null, MethodType.POST, keyValuePair: csr).Result;
-            Assert.Equal(1, (int)JObject.Parse(body)["Status"]);
+            Assert.Equal(ResponseStatus.Success, (int)JObject.Parse(body)["Status"]);
         }
 
         public class ServerDown : MarshalByRefObject

@@ -18,7 +18,7 @@ namespace GarmeBex.Handshake
         /// missing base URL or a timeout, yields an empty string, so a failure looks the same as an
         /// empty body.
         /// </summary>
-        public static async Task<string> PostToApi(string responseType, string serviceName, Object jsonData, MethodType methodType, string queryString = "", string token = "", KeyValuePair<string, string>[] keyValuePair = null)
+        public static async Task<string> PostToApi(string responseType, string serviceName, object jsonData, MethodType methodType, string queryString = "", string token = "", KeyValuePair<string, string>[] keyValuePair = null)
         {
 
 
@@ -26,7 +26,7 @@ namespace GarmeBex.Handshake
 
             try
             {
-                string _baseUrl = System.Configuration.ConfigurationManager.AppSettings["WebApiURL"];
+                string baseUrl = System.Configuration.ConfigurationManager.AppSettings["WebApiURL"];
                 if (string.IsNullOrEmpty(responseType))
                 {
                     responseType = ResponseType.ApplicationJson;
@@ -44,7 +44,7 @@ namespace GarmeBex.Handshake
                     // A request running past 20 minutes is cancelled, and the exception this
                     // raises ends in the empty-string result.
                     client.Timeout = TimeSpan.FromMinutes(20);
-                    client.BaseAddress = new Uri(_baseUrl);
+                    client.BaseAddress = new Uri(baseUrl);
                     client.DefaultRequestHeaders.Accept.Clear();
 
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(responseType));
@@ -58,7 +58,7 @@ namespace GarmeBex.Handshake
 
 
                     // A null jsonData sends an empty body.
-                    var requestJson = jsonData != null ? Newtonsoft.Json.JsonConvert.SerializeObject(jsonData) : "";
+                    var requestJson = jsonData != null ? JsonConvert.SerializeObject(jsonData) : "";
 
                     if (methodType == MethodType.GET)
                     {
@@ -68,7 +68,7 @@ namespace GarmeBex.Handshake
                     }
                     else if (methodType == MethodType.POST)
                     {
-                        if (responseType == ApiEntity.ResponseType.ApplicationUrlEncoded)
+                        if (responseType == ResponseType.ApplicationUrlEncoded)
                         {
                             // Sends keyValuePair and ignores jsonData. keyValuePair must not be
                             // null here, or FormUrlEncodedContent throws and the empty string is
@@ -86,9 +86,9 @@ namespace GarmeBex.Handshake
                         var request = new HttpRequestMessage();
                         request.Method = HttpMethod.Delete;
                         request.Content = new StringContent(requestJson, Encoding.UTF8, responseType);
-                        // The URI is joined by plain concatenation, so _baseUrl must end with "/"
+                        // The URI is joined by plain concatenation, so baseUrl must end with "/"
                         // and serviceName must not start with one.
-                        request.RequestUri = new Uri(_baseUrl + serviceName);
+                        request.RequestUri = new Uri(baseUrl + serviceName);
                         response = client.SendAsync(request).Result;
                     }
                     else
@@ -102,7 +102,7 @@ namespace GarmeBex.Handshake
 
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 responseBody = String.Empty;
             }
@@ -158,7 +158,7 @@ namespace GarmeBex.Handshake
 
                         if (error?.errors != null)
                         {
-                            var reasons = new System.Collections.Generic.List<string>();
+                            var reasons = new List<string>();
 
                             // Reasons are added in the order serial number, manufacturer, model.
                             // With errors on serial number and model only, reason becomes "<serial
@@ -189,7 +189,7 @@ namespace GarmeBex.Handshake
                 // messages from a failed request.
                 return null;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return null;
             }
