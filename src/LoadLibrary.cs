@@ -20,8 +20,8 @@ namespace GarmeBex
         {
             try
             {
-                string conectedtoken = GetConnectedTokens();
-                if (string.IsNullOrEmpty(conectedtoken))
+                string connectedToken = GetConnectedTokens();
+                if (string.IsNullOrEmpty(connectedToken))
                 {
                     return;
                 }
@@ -37,7 +37,7 @@ namespace GarmeBex
               : @"QuaneRen\PelbetecSignStore\Lib\pkcs11-logger\pkcs11-logger-x86.dll");
 
 
-                Dictionary<string, string> consttoken = new Dictionary<string, string>()
+                Dictionary<string, string> tokenFileNames = new Dictionary<string, string>()
                               {
                                              { "mtoken", "cryptoida_pkcs11_f2.dll" }
                                             ,{ "mtoken1", "cryptoida_pkcs11_f3.dll" }
@@ -50,10 +50,10 @@ namespace GarmeBex
                               };
                 // Keys must match the keys returned by GetConnectedTokens, or a detected token is
                 // silently ignored.
-                if (!consttoken.ContainsKey(conectedtoken))
+                if (!tokenFileNames.ContainsKey(connectedToken))
                     return;
 
-                string tokenfilename = consttoken[conectedtoken];
+                string tokenfilename = tokenFileNames[connectedToken];
 
                 // Resolve the system and local DLL paths
                 string systemDllPath = Path.Combine(Environment.SystemDirectory, tokenfilename);
@@ -67,14 +67,14 @@ namespace GarmeBex
                 bool logEnabled = false;
                 // coreDump is passed as true, while logging through the logger DLL stays off.
                 bool coreDump = true;
-                string loginPath = Path.Combine(
+                string logPath = Path.Combine(
                                        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                                        @"QuaneRen\PelbetecSignStore\Log\GarmeBex.log"); 
 
                 Pkcs11Admin.Instance.LoadLibrary(
                                 bestDllPath,        // Your PKCS#11 DLL
                                 loggerDllPath,   // Logger DLL
-                                loginPath,     // Log file
+                                logPath,     // Log file
                                 logEnabled,        // Enable log
                                 coreDump
                             );
